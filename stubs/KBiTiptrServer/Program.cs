@@ -71,7 +71,9 @@ namespace KBiTiptrServer
             return rows;
         }
 
-        static string Table(string name) { return "SELECT * FROM \"" + name.Replace("\"", "\"\"") + "\""; }
+        static string Quoted(string name) { return "\"" + name.Replace("\"", "\"\"") + "\""; }
+
+        static string Table(string name) { return "SELECT * FROM " + Quoted(name); }
 
         static byte[] Packet(IEnumerable<object[]> rows)
         {
@@ -162,7 +164,7 @@ namespace KBiTiptrServer
             foreach (string line in Encoding.UTF8.GetString((byte[])Delta).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 object[] fields = line.Split('\t');
-                string sql = "INSERT INTO \"" + ProviderName.Replace("\"", "\"\"") + "\" VALUES ("
+                string sql = "INSERT INTO " + Quoted(ProviderName) + " VALUES ("
                     + string.Join(", ", fields.Select((f, i) => "@p" + i)) + ")";
                 try { Run(sql, fields); }
                 catch (SqliteException e)
