@@ -66,7 +66,8 @@ namespace KBiTiptrBD
         {
             g_valueA = valueA;
             g_valueB = valueB;           
-            // Each call builds a fresh channel and assigns it to com.
+            // Each call aborts the channel it replaces, builds a fresh one and assigns it to com.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KBiTiptrBD.ServiceReference.IKBiTiptrWCF>(valueA, valueB).Channel;
         }
 
@@ -86,9 +87,10 @@ namespace KBiTiptrBD
         }
 
         /// <summary>
-        /// Connection loss or timeout triggers one reconnect and one retry. Exceptions from the
-        /// retry propagate as they are. FaultException derives from CommunicationException, so its
-        /// catch must stay first or service faults would be retried.
+        /// Connection loss triggers one reconnect and one retry. Exceptions from the retry
+        /// propagate as they are. A timeout reconnects and is reported without a retry.
+        /// FaultException derives from CommunicationException, so its catch must stay first or
+        /// service faults would be retried.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -119,13 +121,9 @@ namespace KBiTiptrBD
             }
             catch (TimeoutException te)
             {
+                // The server may have applied the delta already, so it is not sent again.
                 this.InicializaServer();
-                _objRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (_objRetorno == null)
-                { return System.DBNull.Value; }
-                else
-                { return _objRetorno; }
+                throw new COMException(te.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -478,12 +476,9 @@ namespace KBiTiptrBD
             }
             catch (TimeoutException te)
             {
+                // The server may have run the statements already, so they are not sent again.
                 this.InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] pDataOut;
-                int returnValue = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return returnValue;
+                throw new COMException(te.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }

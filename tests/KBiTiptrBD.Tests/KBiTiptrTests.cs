@@ -1,9 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KBiTiptrBD;
 using KBiTiptrServer;
 using Xunit;
@@ -50,6 +52,19 @@ public class KBiTiptrTests : IDisposable
     static string Text(object packet) { return Encoding.UTF8.GetString((byte[])packet); }
 
     static byte[] Packet(string rows) { return Encoding.UTF8.GetBytes(rows); }
+
+    /// <summary>
+    /// Runs the call with a one-second timeout while the stand-in server's database is held, so
+    /// that the client times out and the server applies the call only afterwards.
+    /// </summary>
+    void TimesOutWhileTheServerWorks(Action call)
+    {
+        var channel = (IContextChannel)typeof(KBiTiptr).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        channel.OperationTimeout = TimeSpan.FromSeconds(1);
+        lock (typeof(Server).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            Assert.Throws<COMException>(call);
+        Thread.Sleep(200);
+    }
 
     [Fact]
     public void ProgramLoginAnswersTheUserOrTheError()
@@ -108,6 +123,9 @@ public class KBiTiptrTests : IDisposable
         object rows; string error;
         Assert.Equal(1, client.EjecutarSQL(new object[] { "SELEC 1" }, out rows, out error));
         Assert.Contains("syntax error", error);
+
+        TimesOutWhileTheServerWorks(() => client.EjecutarSQL(new object[] { "INSERT INTO rmt VALUES ('tarde')" }, out rows, out error));
+        Assert.Equal(new object[] { "1" }, Sql("SELECT COUNT(*) FROM rmt WHERE datos = 'tarde'"));
     }
 
     [Fact]
@@ -118,6 +136,8 @@ public class KBiTiptrTests : IDisposable
         int errors;
         Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("clientes", Packet("1\tLuz\n2\tSol\n2\tMar\n"), -1, out errors, ref none));
         Assert.Equal(0, errors);
+        TimesOutWhileTheServerWorks(() => client.AS_ApplyUpdates("clientes", Packet("3\tSal\n"), -1, out errors, ref none));
+        Assert.Equal(new object[] { "1" }, Sql("SELECT COUNT(*) FROM clientes WHERE id = '3'"));
 
         int sent;
         parameters = DBNull.Value;
@@ -166,12 +186,13 @@ public class KBiTiptrTests : IDisposable
     {
         host.Close();
         host = Server.Open(int.Parse(port), "ana", "clave");
-        Assert.Equal(new object[] { "5" }, Sql("SELECT 5"));
+        int sent;
+        object parameters = "";
+        Assert.Equal("5\n", Text(client.AS_GetRecords("x", -1, out sent, 0, "SELECT 5", ref parameters, ref none)));
 
         host.Close();
         host = Server.Open(int.Parse(port), "ana", "nueva");
-        object rows; string error;
-        var e = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 5" }, out rows, out error));
+        var e = Assert.Throws<COMException>(() => client.AS_GetRecords("x", -1, out sent, 0, "SELECT 5", ref parameters, ref none));
         Assert.Equal("Wrong user or password", e.Message);
     }
 
