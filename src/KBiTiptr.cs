@@ -1,11 +1,7 @@
-using Midas;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Description;
-using System.ServiceModel.Channels;
 using KBiTiptrBD.ServiceReference;
-using System.ServiceModel.Security;
 using KactusDiscovery;
 
 namespace KBiTiptrBD
@@ -109,7 +105,7 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 _objRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -164,14 +160,14 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 object _objRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrPara, ref OwnerData);
                 Params = "";
                 return _objRetorno;
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object _objRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrPara, ref OwnerData);
@@ -208,7 +204,7 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_DataRequest(ProviderName, pData);
@@ -232,7 +228,7 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetProviderNames();
@@ -254,7 +250,7 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -276,7 +272,7 @@ namespace KBiTiptrBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -465,7 +461,7 @@ namespace KBiTiptrBD
 
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 object[] pDataIn = (object[])pDataIN;
