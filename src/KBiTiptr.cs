@@ -64,7 +64,7 @@ namespace KBiTiptrBD
             g_valueB = valueB;           
             // Each call aborts the channel it replaces, builds a fresh one and assigns it to com.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<KBiTiptrBD.ServiceReference.IKBiTiptrWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBiTiptrWCF>(valueA, valueB).Channel;
         }
 
         public void Dispose()
@@ -139,7 +139,7 @@ namespace KBiTiptrBD
 
             object[] arrPara;
 
-            if (Params is object[] && !(Params is System.DBNull))//Recorset
+            if (Params is object[])//Recorset
             { arrPara = (object[])Params; }
             else
             {
@@ -401,9 +401,8 @@ namespace KBiTiptrBD
         {
             try
             {
-                object[] pArr = (object[])pArrPrograma;
                 object[] pDataout;
-                com.BuscarPathProgramaArreglo(pArr, pStParams, pStTipUsua, pStCodUsua, out pDataout);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataout);
                 pDataOUT = pDataout;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
@@ -419,9 +418,7 @@ namespace KBiTiptrBD
         {
             try
             {
-                object[] p = (object[])pDataIN;
-                int intRetorno = com.GenerarRMT(p);
-                return intRetorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ce) { throw new COMException(ce.GetType().FullName + "  " + this.Message); }
@@ -437,8 +434,7 @@ namespace KBiTiptrBD
         {
             try
             {
-                object[] p = (object[])pDataIN;
-                com.AsignaEmpresa(p);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ce) { throw new COMException(ce.GetType().FullName + "  " + this.Message); }
