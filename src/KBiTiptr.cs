@@ -347,18 +347,18 @@ namespace KBiTiptrBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] positionArray;
+            object[] pData;
 
             if (pDataIN is System.DBNull)
             {
-                positionArray = new object[1];
-                positionArray[0] = "";
+                pData = new object[1];
+                pData[0] = "";
             }
-            else { positionArray = (object[])pDataIN; }
+            else { pData = (object[])pDataIN; }
             try
             {
                 object[] pDataOut;
-                int returnValue = com.Generic(positionArray, out pDataOut);
+                int returnValue = com.Generic(pData, out pDataOut);
                 pDataOUT = pDataOut;
                 return returnValue;
             }
